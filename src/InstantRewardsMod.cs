@@ -17,6 +17,8 @@ using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(InstantRewards.InstantRewardsMod), "Instant Rewards", "1.0.0", null)]
+
 namespace InstantRewards
 {
     /*
