@@ -3,6 +3,8 @@
  * mod calls, plus MelonMod.Load, which does the loader's part for a mod assembly at game start.
  */
 using System;
+using System.Globalization;
+using System.IO;
 using System.Reflection;
 
 namespace MelonLoader
@@ -66,17 +68,38 @@ namespace MelonLoader
     {
         public static MelonPreferences_Category CreateCategory(string identifier, string displayName)
         {
-            return new MelonPreferences_Category();
+            return new MelonPreferences_Category(identifier);
         }
     }
 
     public class MelonPreferences_Category
     {
+        private readonly string _identifier;
+        //The lines of UserData/MelonPreferences.cfg in the game's folder, where the player's settings are saved
+        private readonly string[] _saved;
+
+        public MelonPreferences_Category(string identifier)
+        {
+            _identifier = identifier;
+            string path = Path.Combine("UserData", "MelonPreferences.cfg");
+            _saved = File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
+
+        // The entry starts at the value saved as "identifier = value" under [category], else at the default
         public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T defaultValue, string displayName,
             string description)
         {
             MelonPreferences_Entry<T> entry = new MelonPreferences_Entry<T>();
             entry.Value = defaultValue;
+            string section = null;
+            foreach (string line in _saved)
+            {
+                string text = line.Trim();
+                string[] pair = text.Split(new char[] { '=' }, 2);
+                if (text.StartsWith("[")) section = text;
+                else if (section == "[" + _identifier + "]" && pair.Length == 2 && pair[0].Trim() == identifier)
+                    entry.Value = (T)Convert.ChangeType(pair[1].Trim(), typeof(T), CultureInfo.InvariantCulture);
+            }
             return entry;
         }
     }
