@@ -242,7 +242,7 @@ namespace InstantRewards
         {
             // A Unity coroutine that yields null resumes on the next frame, so the wait shrinks to
             // one frame. When the switch is off, the original wait is built with the same seconds.
-            return On(category) ? (object)null : new WaitForSeconds(seconds);
+            return On(category) ? null : new WaitForSeconds(seconds);
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace InstantRewards
         /// </summary>
         public static object WaitRealtime(float seconds, int category)
         {
-            return On(category) ? (object)null : new WaitForSecondsRealtime(seconds);
+            return On(category) ? null : new WaitForSecondsRealtime(seconds);
         }
 
         // A huge "time delta", so anything counted down from deltaTime lands on (or clamps to) its end in one go
