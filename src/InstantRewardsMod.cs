@@ -48,12 +48,12 @@ namespace InstantRewards
      */
     public class InstantRewardsMod : MelonMod
     {
-        //The four switches - also the per-method categories handed to the rewritten waits / deltas below
-        private const int Encounter = 0;   //RewardsController, EncounterController
         /// <summary>
         /// Each category value also indexes _on, so the values must stay within 0..3 to fit the
         /// array's length of 4.
         /// </summary>
+        //The four switches - also the per-method categories handed to the rewritten waits / deltas below
+        private const int Encounter = 0;   //RewardsController, EncounterController
         private const int Boss = 1;        //BossRewardController
         private const int EndOfRun = 2;    //EndGameCanvasController / EndPuzzleCanvasController, end-of-run boss
         private const int Unlocks = 3;     //UnlocksBannerController
